@@ -1,0 +1,5 @@
+namespace Torritix.TechHub.Common.PluginInterfaces.Analytics;
+
+public interface ICustomAlertRequest
+{
+}
