@@ -120,9 +120,9 @@ public class CustomAlertRequestData : ICustomAlertRequest
         get => _duration;
         set
         {
-            if (_duration != Timeout.InfiniteTimeSpan &&
-                _duration != TimeSpan.MaxValue &&
-                _duration < TimeSpan.Zero)
+            if (value != Timeout.InfiniteTimeSpan &&
+                value != TimeSpan.MaxValue &&
+                value < TimeSpan.Zero)
                 throw new ArgumentOutOfRangeException("_duration must be positive.");
             _duration = value;
         }

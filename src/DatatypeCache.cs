@@ -95,7 +95,7 @@ namespace Torritix.TechHub.Common
 
                 if (subsetOfItems.FirstOrDefault() is not null)
                 {
-                    return subsetOfItems.ToList();
+                    return subsetOfItems.Select(o => (TDatatype)o.Clone()).ToList();
                 }
 
                 _log.Trace($"{LogHeader}no matching \"{itemId}\" item found for datatype {key}.");

@@ -35,10 +35,8 @@ public class SystemGlobalsSubscriber : ISystemGlobalsSubscriber
         // plugins-started event to deliver it.
         if (((IPluginManagerExposer) _agent).PluginManager.FindPluginByType(typeof(ISystemGlobalsProvider)) is ISystemGlobalsProvider systemGlobals)
         {
+            // No property is subscribed yet: each gets its initial value as it is subscribed.
             HookUpSystemGlobals(systemGlobals);
-            // Runs in the constructor, before any SubscribeToProperty call, so the dictionary is
-            // empty here and no initial values are fetched on this path.
-            GetInitialValues();
         }
         else
         {
@@ -70,7 +68,15 @@ public class SystemGlobalsSubscriber : ISystemGlobalsSubscriber
             throw new ArgumentException($"Property {propertyInfo.Name} is not owned by {_owner.GetType().Name}");
         }
 
-        return _propertySetters.TryAdd(property, propertyInfo.SetMethod);
+        if (!_propertySetters.TryAdd(property, propertyInfo.SetMethod))
+        {
+            return false;
+        }
+        if (_systemGlobals != null)
+        {
+            GetInitialValue(property, propertyInfo.SetMethod);
+        }
+        return true;
     }
 
     private void UpdatePropertyHandler(object? sender, PropertyUpdateEventArgs e)
@@ -130,23 +136,28 @@ public class SystemGlobalsSubscriber : ISystemGlobalsSubscriber
         // fixed order.
         foreach (var (property, setter) in _propertySetters)
         {
-            Task.Run(
-                async () =>
-                {
-                    try
-                    {
-                        var (propVal, type) = await _systemGlobals.GetInitialValueAsync(property);
-                        setter.Invoke(_owner, [JsonConvert.DeserializeObject(propVal, type)]);
-                    }
-                    catch (Exception ex)
-                    {
-                        // The failure is only logged; the property keeps its current value until
-                        // the provider sends an update event.
-                        _log?.Warning("Initial value collection failed, meaning we will get the value later.")
-                            .Debug(ex, $"An exception occurred while getting the initial value: {ex.Message}");
-                    }
-                    return;
-                });
+            GetInitialValue(property, setter);
         }
+    }
+
+    private void GetInitialValue(GlobalProperty property, MethodInfo setter)
+    {
+        Task.Run(
+            async () =>
+            {
+                try
+                {
+                    var (propVal, type) = await _systemGlobals.GetInitialValueAsync(property);
+                    setter.Invoke(_owner, [JsonConvert.DeserializeObject(propVal, type)]);
+                }
+                catch (Exception ex)
+                {
+                    // The failure is only logged; the property keeps its current value until
+                    // the provider sends an update event.
+                    _log?.Warning("Initial value collection failed, meaning we will get the value later.")
+                        .Debug(ex, $"An exception occurred while getting the initial value: {ex.Message}");
+                }
+                return;
+            });
     }
 }
