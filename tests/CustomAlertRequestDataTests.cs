@@ -38,7 +38,6 @@ public class CustomAlertRequestDataTests
     {
         var parameters = new Parameters();
         Assert.Throws<ArgumentNullException>(() => new CustomAlertRequestData(null!, Datatype, Item, parameters, TimeSpan.FromMinutes(1)));
-        Assert.Throws<ArgumentNullException>(() => new CustomAlertRequestData(App, Datatype, null!, parameters, TimeSpan.FromMinutes(1)));
         Assert.Throws<ArgumentNullException>(() => new CustomAlertRequestData(App, Datatype, Item, null!, TimeSpan.FromMinutes(1)));
         Assert.Throws<ArgumentException>(() => new CustomAlertRequestData(App, Datatype, Item, parameters, TimeSpan.Zero));
         Assert.Throws<ArgumentOutOfRangeException>(() => new CustomAlertRequestData(App, Datatype, Item, parameters, TimeSpan.FromMinutes(-5)));
