@@ -43,7 +43,7 @@ public class PersistentStore
     /// </summary>
     public bool SetValue<T>(string key, T value)
     {
-        if (!_values.TryAdd(key, value is null ? JValue.CreateNull() : JToken.FromObject(value)))
+        if (!_values.TryAdd(key, JToken.FromObject(value!)))
         {
             return false;
         }
