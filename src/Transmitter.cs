@@ -21,6 +21,10 @@ namespace Torritix.TechHub.Common
             };
 
         public abstract bool Equals(Transmitter? other);
+
+        public override bool Equals(object? obj) => Equals(obj as Transmitter);
+
+        public override int GetHashCode() => GetType().GetHashCode();
     }
 
     [Serializable]

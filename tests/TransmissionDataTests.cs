@@ -48,6 +48,8 @@ public class TransmissionDataTests
         var astra = Assert.Single(Transmitter.All());
         Assert.True(astra.Equals(Transmitter.Astra));
         Assert.NotSame(astra, Transmitter.Astra);
+        Assert.True(astra.Equals((object)Transmitter.Astra));
+        Assert.Single(new HashSet<Transmitter> { astra, Transmitter.Astra });
         Assert.Equal("Astra", astra.ToString());
     }
 }

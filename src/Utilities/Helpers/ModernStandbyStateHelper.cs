@@ -20,9 +20,10 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
             {
                 pBuffer = Marshal.AllocHGlobal((int) tableSize);
                 uint returnedTableSize = AcpiWin32API.GetSystemFirmwareTable((uint) AcpiSignature.ACPI, (uint) AcpiTables.FADT, pBuffer, tableSize);
-                // A size that differs between the two calls means the buffer may not hold the full
-                // table, so it is treated as unsupported.
-                if (returnedTableSize != tableSize)
+                // A size that differs between the two calls, or a table shorter than the FADT
+                // structure, means the buffer may not hold the full table, so it is treated as
+                // unsupported.
+                if (returnedTableSize != tableSize || tableSize < Marshal.SizeOf(typeof(AcpiTableFADT)))
                 {
                     log?.Error("GetCurrentModernStandbySupportStatus - Size is not as expected")?.Debug($"Expected: {tableSize}, actual: {returnedTableSize}");
                     return false;
