@@ -115,6 +115,10 @@ namespace Torritix.TechHub.Common
                 => GetType().Name;
 
             public abstract bool Equals(PayloadStatus? other);
+
+            public override bool Equals(object? obj) => Equals(obj as PayloadStatus);
+
+            public override int GetHashCode() => GetType().GetHashCode();
         }
 
         [Serializable]

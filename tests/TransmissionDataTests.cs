@@ -31,6 +31,7 @@ public class TransmissionDataTests
         Assert.Equal((Datatype, "Core 0"), (payload.DatatypeId, ((CpuStaticInfo)payload.Content.Single()).ProcessorName));
         Assert.True(payload.Status.Equals(new PayloadUnit.NotApplicable()));
         Assert.False(payload.Status.Equals(new PayloadUnit.Success()));
+        Assert.Single(new HashSet<object> { payload.Status, new PayloadUnit.NotApplicable() });
     }
 
     [Fact]
