@@ -35,7 +35,7 @@ namespace Torritix.TechHub.Common
                 var newElementTimestamp = DateTimeOffset.UtcNow;
 
                 var newElement = new CacheElement(newElementTimestamp,
-                    items.Select(o => (TDatatype)o.Clone()).Cast<TDatatype>().ToList());
+                    items.Select(o => (TDatatype)o.Clone()).ToList());
 
                 // If a concurrent update with a later stamp is already stored, it is kept;
                 // otherwise the new element replaces the old one.
@@ -88,7 +88,7 @@ namespace Torritix.TechHub.Common
                 if (itemId.IsAll)
                 {
                     // Clones so callers cannot alter the cached items.
-                    return cacheElement.Items.Select(o => (TDatatype)o.Clone()).Cast<TDatatype>().ToList();
+                    return cacheElement.Items.Select(o => (TDatatype)o.Clone()).ToList();
                 }
 
                 var subsetOfItems = cacheElement.Items.Where(o => o.ItemId == itemId);
