@@ -23,14 +23,13 @@ namespace Torritix.TechHub.Common.Utilities.Helpers
                 // A size that differs between the two calls, or a table shorter than the FADT
                 // structure, means the buffer may not hold the full table, so it is treated as
                 // unsupported.
-                if (returnedTableSize != tableSize || tableSize < Marshal.SizeOf(typeof(AcpiTableFADT)))
+                if (returnedTableSize != tableSize || tableSize < Marshal.SizeOf<AcpiTableFADT>())
                 {
                     log?.Error("GetCurrentModernStandbySupportStatus - Size is not as expected")?.Debug($"Expected: {tableSize}, actual: {returnedTableSize}");
                     return false;
                 }
 
-                var buffer = Marshal.PtrToStructure(pBuffer, typeof(AcpiTableFADT))!;
-                var uFADTFlags = ((AcpiTableFADT)buffer).Flags;
+                var uFADTFlags = Marshal.PtrToStructure<AcpiTableFADT>(pBuffer).Flags;
                 return (uFADTFlags & (UInt32)FadtFlags.HW_REDUCED_ACPI) > 0;
             }
             catch (Exception ex)
