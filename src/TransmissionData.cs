@@ -83,7 +83,7 @@ namespace Torritix.TechHub.Common
 
                 // Names must match the type names that PayloadStatus.ToString returns. An unknown
                 // or missing name throws.
-                PayloadStatus? status = _statusName switch
+                _actualStatus = _statusName switch
                 {
                     nameof(Success) => new Success(),
                     nameof(NotApplicable) => new NotApplicable(),
@@ -91,7 +91,6 @@ namespace Torritix.TechHub.Common
                     _ => throw new ArgumentException("Cannot interpret status value " + _statusName)
                 };
 
-                _actualStatus = status;
                 return _actualStatus;
             }
             init
