@@ -93,8 +93,6 @@ public class CustomAlertRequestData : ICustomAlertRequest
 
     public DateTimeOffset Received { get; init; }
 
-    private DateTimeOffset _expires = DateTimeOffset.MaxValue;
-
     /// <summary>
     /// Gets the time the request expires.
     /// </summary>
@@ -108,10 +106,9 @@ public class CustomAlertRequestData : ICustomAlertRequest
             // Example: Received 10:00 with Duration 30 minutes expires at 10:30. The two endless
             // values map straight to MaxValue because Received.Add(TimeSpan.MaxValue) would throw
             // on overflow.
-            _expires = Duration == Timeout.InfiniteTimeSpan || Duration == TimeSpan.MaxValue
+            return Duration == Timeout.InfiniteTimeSpan || Duration == TimeSpan.MaxValue
                 ? DateTimeOffset.MaxValue
                 : Received.Add(Duration);
-            return _expires;
         }
     }
 
