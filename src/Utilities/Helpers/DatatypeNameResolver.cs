@@ -20,10 +20,10 @@ public static class DatatypeNameResolver
     {
         var dict = new Dictionary<DatatypeId, string>();
 
-        var assembliesForDatatypeMetadataProviders = typeof(Torritix.TechHub.Datatypes.CpuStaticInfo).Assembly.ExportedTypes
+        var exportedTypes = typeof(Torritix.TechHub.Datatypes.CpuStaticInfo).Assembly.ExportedTypes
             .Concat(typeof(Torritix.TechHub.AnalyticsDatatypes.CpuAnalysis).Assembly.ExportedTypes);
 
-        foreach (var type in assembliesForDatatypeMetadataProviders.Where(t => t.IsAssignableTo(typeof(IMetadataProvider<IDatatypeMetadata>))))
+        foreach (var type in exportedTypes.Where(t => t.IsAssignableTo(typeof(IMetadataProvider<IDatatypeMetadata>))))
         {
             var metadataProvider = (IMetadataProvider<IDatatypeMetadata>)Activator.CreateInstance(type)!;
             // Add throws if two providers declare the same DatatypeId, so the lazy initialisation
