@@ -21,7 +21,7 @@ public class SystemGlobalsSubscriber : ISystemGlobalsSubscriber
     private readonly object _owner;
     private readonly IAgent _agent = AgentInstance.Current;
     private readonly Dictionary<GlobalProperty, MethodInfo> _propertySetters = new();
-    private volatile ISystemGlobalsProvider? _systemGlobals = null;
+    private volatile ISystemGlobalsProvider? _systemGlobals;
 
     public SystemGlobalsSubscriber(object owner) : this(owner, null) { }
 
@@ -157,7 +157,6 @@ public class SystemGlobalsSubscriber : ISystemGlobalsSubscriber
                     _log?.Warning("Initial value collection failed, meaning we will get the value later.")
                         .Debug(ex, $"An exception occurred while getting the initial value: {ex.Message}");
                 }
-                return;
             });
     }
 }
