@@ -38,8 +38,8 @@ public static class Helper
     /// no interactive user.
     /// </summary>
     private static readonly bool _inSessionZero = Process.GetCurrentProcess().SessionId == 0;
-    private static IUserProcessProxy? _proxy = null;
-    private static IUserProcess? _plugin = null;
+    private static IUserProcessProxy? _proxy;
+    private static IUserProcess? _plugin;
 
     public static bool InSessionZero => _inSessionZero;
 
